@@ -1,0 +1,10 @@
+namespace PaintDotNet.Setup
+{
+    public enum ButtonAction
+    {
+        Close,
+        Cancel,
+        Continue,
+        Restart
+    }
+}
