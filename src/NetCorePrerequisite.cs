@@ -15,12 +15,12 @@ namespace PaintDotNet.Setup
             this.version = version;
         }
 
-        private static string Architecture => RuntimeInformation.OSArchitecture.ToString().ToLower();
+        private static string ArchitectureName => RuntimeInformation.OSArchitecture.ToString().ToLower();
 
         public override string DisplayName =>
-            $"{(this.runtime == NetCoreRuntime.WindowsDesktop ? ".NET Desktop Runtime" : ".NET Runtime")} {this.version.ToString(2)} ({Architecture})";
+            $"{(this.runtime == NetCoreRuntime.WindowsDesktop ? ".NET Desktop Runtime" : ".NET Runtime")} {this.version.ToString(2)} ({ArchitectureName})";
 
-        public override string FileName => $"{this.runtime.GetMetadataRuntimeName()}-{this.version.ToString(2)}-win-{Architecture}.exe";
+        public override string FileName => $"{this.runtime.GetMetadataRuntimeName()}-{this.version.ToString(2)}-win-{ArchitectureName}.exe";
 
         public override PrerequisiteState GetState()
         {
@@ -30,7 +30,7 @@ namespace PaintDotNet.Setup
 
         public override Uri GetDownloadUrl(EventHandler<ProgressEventArgs> progressCallback, CancellationToken cancelToken)
         {
-            return NetCore.FindInstallerDownload(this.runtime, this.version.ToString(2), "win-" + Architecture, progressCallback, cancelToken);
+            return NetCore.FindInstallerDownload(this.runtime, this.version.ToString(2), "win-" + ArchitectureName, progressCallback, cancelToken);
         }
 
         public override InstallResult Install(string path)
