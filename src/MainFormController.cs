@@ -170,8 +170,7 @@ namespace PaintDotNet.Setup
             {
                 case ButtonAction.Restart:
                 case ButtonAction.Continue:
-                    this.Reboot();
-                    return ExitCode.SuccessRebootInitiated;
+                    return this.Reboot() ? ExitCode.SuccessRebootInitiated : ExitCode.SuccessRebootRequired;
 
                 case ButtonAction.Cancel:
                 case ButtonAction.Close:
@@ -181,17 +180,19 @@ namespace PaintDotNet.Setup
         }
 
         /// <summary>
-        /// A failure to start the reboot is swallowed. The caller still reports
-        /// SuccessRebootInitiated.
+        /// A failure to start the reboot is swallowed and returns false, so the caller reports
+        /// SuccessRebootRequired.
         /// </summary>
-        private void Reboot()
+        private bool Reboot()
         {
             try
             {
                 Shutdown.Initiate(ShutdownType.Reboot, ShutdownReasonMajor.Software, ShutdownReasonMinor.Installation);
+                return true;
             }
             catch (Exception)
             {
+                return false;
             }
         }
 
