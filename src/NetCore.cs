@@ -14,12 +14,11 @@ namespace PaintDotNet.Setup
             if (runtimeVersion3 == null)
                 throw new ArgumentNullException(nameof(runtimeVersion3));
 
-            Architecture processArch = RuntimeInformation.OSArchitecture;
+            Architecture osArch = RuntimeInformation.OSArchitecture;
             // Lowercased OS architecture names the tool subfolder, e.g. X64 becomes "x64".
-            string arch = processArch.ToString().ToLower();
+            string arch = osArch.ToString().ToLower();
 
-            string exeName;
-            exeName = "NETCoreCheck.exe";
+            string exeName = "NETCoreCheck.exe";
 
             // The tool's exit code is taken directly as the check result, so its values must match
             // the NetCoreCheckResult members.
@@ -38,7 +37,7 @@ namespace PaintDotNet.Setup
             // .../5.0/releases.json.
             string inventoryUrl = "https://dotnetcli.blob.core.windows.net/dotnet/release-metadata/" + runtimeVersion2 + "/releases.json";
 
-            Newtonsoft.Json.Linq.JObject inventoryRoot;
+            JObject inventoryRoot;
 
             using (MemoryStream ms = new MemoryStream())
             {
