@@ -142,7 +142,7 @@ namespace PaintDotNet.Setup
         // The exit code will be an HRESULT
         private async Task<ExitCode> EndWithError(string mainText, Exception exception)
         {
-            ExitCode exitCode = (ExitCode)System.Runtime.InteropServices.Marshal.GetHRForException(exception);
+            ExitCode exitCode = (ExitCode)Marshal.GetHRForException(exception);
             return await this.EndWithError(mainText, exitCode);
         }
 
@@ -387,15 +387,12 @@ namespace PaintDotNet.Setup
 
             using var deleteBaseTempPath = new DeleteDirectoryOnDispose(baseTempPath);
 
-            string tempPath;
-            bool requiresRestart;
-
-            requiresRestart = false;
+            bool requiresRestart = false;
 
             // A fresh GUID subfolder keeps this run's files separate from any left in the shared
             // base folder. Both folders are removed on dispose, the inner one first.
             Guid tempPathGuid = Guid.NewGuid();
-            tempPath = Path.Combine(baseTempPath, tempPathGuid.ToString());
+            string tempPath = Path.Combine(baseTempPath, tempPathGuid.ToString());
             Directory.CreateDirectory(tempPath);
 
             using (var deleteTempPath = new DeleteDirectoryOnDispose(tempPath))
@@ -436,7 +433,7 @@ namespace PaintDotNet.Setup
                                     {
                                         // Progress events arrive on the download's worker thread,
                                         // so the form must be updated through RunOnUIThread.
-                                        this.MainForm.TaskProgressPercent = MathUtil.TruncateToInt32((double?)e.Percent);
+                                        this.MainForm.TaskProgressPercent = MathUtil.TruncateToInt32(e.Percent);
                                     });
                                 },
                                 cancelToken),
